@@ -50,6 +50,7 @@ public class LevelSelector: MonoBehaviour
     {
         if (hasSelected)
         {
+            PipelineRequester.promptText = promptField.text;
             SceneManager.LoadScene(toggleChoice);
         }
     }
@@ -250,7 +251,7 @@ public class MVoice: MonoBehaviour
         recorder.RecordFailedEvent += Recorder_RecordFailedEvent;
 
         isAudioMuted = !recorder.recording;
-        isVoiceMuted = !listener.IsSpeakersMuted;
+        isVoiceMuted = listener.IsSpeakersMuted;
 
         Debug.Log("isAudioMuted: " + isAudioMuted + ", isVoiceMuted: " + isVoiceMuted);
 

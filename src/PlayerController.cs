@@ -32,6 +32,9 @@ public class PlayerController : NetworkBehaviour
             }
         }
 
+        ChatManager chat = FindObjectOfType<ChatManager>();
+        if (isLocalPlayer && chat) chat.playerController = this;
+
         if (!isLocalPlayer)
         {
             playerCamera.gameObject.SetActive(false);

@@ -85,6 +85,7 @@ public class Forest : Procgen
     /// </summary>
     [SerializeField] private int[] trees_noise_ids = new[] {1,5,7,9,11};
     [SerializeField] private int tileset_size;
+    public int tilesetSize => tileset_size;
     
     public ForestData data;
     public Perlin noiseMap { get; private set; }

@@ -1,0 +1,9 @@
+public enum EditingTool
+{
+    SelectTool,
+    EraserTool,
+    Hand,
+    AreaSelect,
+    CloneStampTool,
+    MaskSelect
+}

@@ -1,0 +1,9 @@
+public enum LayerEditing
+{
+    None,
+    Tile,
+    Layer1,
+    Layer2,
+    Layer3,
+    Layer4
+}

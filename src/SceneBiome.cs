@@ -1,0 +1,5 @@
+public enum SceneBiome
+{
+    Forest,
+    Dungeon
+}

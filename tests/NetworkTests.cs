@@ -1,0 +1,117 @@
+using System.Linq;
+using FrostweepGames.VoicePro;
+using FrostweepGames.VoicePro.NetworkProviders.Mirror;
+using Mirror;
+using PlayFab;
+using PlayFab.ClientModels;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+public class NetworkTests
+{
+    static string ChatText => Game.Get<TMP_Text>("chatText").text;
+
+    [Fact]
+    public void AJoiningPlayerCarriesItsAccountName()
+    {
+        var player = Game.Join("dave");
+        Assert.Equal("dave", player.displayName);
+        Assert.Equal("dave", ((TMP_Text)Game.Field(player, "usernameText")).text);
+        Assert.Equal(2, Object.FindObjectsOfType<Player>().Length);
+    }
+
+    [Fact]
+    public void ChatRoundTripsWithTheSendersName()
+    {
+        Game.Join("erin");
+        Game.Type("click chatButton");
+        Assert.True(Host.Find("chatPanel").activeSelf);
+        Game.Type("type chatInput hello there", "key Return");
+        Assert.True(Game.Until(() => ChatText.EndsWith("[erin]: hello there")));
+        Assert.Equal("", Game.Get<TMP_InputField>("chatInput").text);
+
+        Game.Type("type chatInput second", "click OnClickSubmit");
+        Assert.True(Game.Until(() => ChatText.EndsWith("[erin]: second")));
+        Game.Type("click OnDisableChat");
+        Assert.False(Host.Find("chatPanel").activeSelf);
+    }
+
+    [Fact]
+    public void ABlankMessageIsNotSent()
+    {
+        Game.Join("fay");
+        Game.Type("type chatInput    ", "key Return", "click OnClickSubmit");
+        Game.Type("type chatInput after", "key Return");
+        Assert.True(Game.Until(() => ChatText.Contains("after")));
+        Assert.Equal("\n[fay]: after", ChatText);
+    }
+
+    [Fact]
+    public void VoiceIsRelayedToEveryClient()
+    {
+        Game.Join("gus");
+        NetworkClient.Send(new TransportVoiceMessage { sender = "gus", data = new byte[] { 1, 2, 3 } });
+        var listener = Host.Find("Voice").GetComponent<Listener>();
+        Assert.True(Game.Until(() => listener.received.Count == 1));
+        Assert.Equal(new byte[] { 1, 2, 3 }, listener.received[0].data);
+    }
+
+    [Fact]
+    public void DestroyClientStopsClientAndServer()
+    {
+        Game.Join("hal");
+        GameManager.getInstance.DestroyClient();
+        Assert.False(NetworkClient.active);
+        Assert.False(NetworkServer.active);
+    }
+
+    [Fact]
+    public void PlayerShowsItsAvatarAndItsPetFollows()
+    {
+        Game.SignIn("ivy");
+        bool saved = false;
+        PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new() { ["SelectedAvatar"] = "wizard" } }, _ => saved = true, null);
+        Assert.True(Game.Until(() => saved));
+        var player = Game.Join("ivy");
+        Assert.True(Game.Until(() => player.GetComponent<SpriteRenderer>().sprite.name == "wizard"));
+
+        var pet = Object.FindObjectsOfType<Animal>().Single();
+        player.transform.position += new Vector3(2, 0, 0);
+        Game.Frames(60);
+        Assert.InRange(Vector3.Distance(pet.transform.position, player.transform.position), 0, 0.31f);
+    }
+
+    [Fact]
+    public void HeldKeysMoveTheLocalPlayerAndDamageShowsOnItsHealthBar()
+    {
+        var player = Game.Join("jon", "EmptyWorld");
+        var start = player.transform.position;
+        Game.Type("hold D");
+        Game.Frames(9);
+        var walked = player.transform.position.x - start.x;
+        Assert.Equal(0.2f, walked, 3);
+        var animator = player.GetComponent<Animator>();
+        Assert.Equal(true, animator.parameters["Moving"]);
+        Assert.Equal(1f, animator.parameters["Vertical"]);
+        Game.Type("hold LeftShift");
+        Game.Frames(10);
+        Assert.Equal(0.2f + 0.55f, player.transform.position.x - start.x, 3);
+        Game.Type("release D", "release LeftShift");
+        Assert.Equal(System.Math.Max(3, 50 - Mathf.FloorToInt(player.transform.position.y / 0.16f) + 1), player.GetComponent<SpriteRenderer>().sortingOrder);
+
+        Game.Type("type chatInput typing");
+        var x = player.transform.position.x;
+        Game.Type("hold D");
+        Assert.Equal(x, player.transform.position.x);
+        Game.Type("release D");
+
+        player.GetComponent<PlayerController>().isEnabled = true;
+        for (int i = 0; i < 10; i++) Game.Type("key K");
+        Assert.Equal("0/100", player.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        Assert.Equal(0f, player.GetComponentInChildren<UnityEngine.UI.Slider>().value);
+        Game.Type("hold D");
+        Assert.Equal(x, player.transform.position.x);
+        Game.Type("release D");
+    }
+}

@@ -1,0 +1,78 @@
+using System.Linq;
+using PlayFab;
+using PlayFab.ClientModels;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void EverySceneStartsAndRunsWithoutAnException()
+    {
+        int before = Host.exceptions;
+        foreach (var scene in new[] { "Login", "Creator", "Forest", "Dungeon", "Tavern", "EmptyWorld" })
+        {
+            Game.Load(scene);
+            Game.Frames(20);
+            Assert.Equal(scene, Game.Scene);
+        }
+        Assert.Equal(before, Host.exceptions);
+    }
+
+    [Fact]
+    public void SigningInMarksTheFirstSignInOnboardedAndOpensTheCreator()
+    {
+        Game.Load("Login");
+        Game.Type("type usernameInput carol", "click Login");
+        Game.Frames(10);
+        Assert.Equal("Login", Game.Scene);
+
+        Game.Type("type passwordInput pw", "click Login");
+        Assert.True(Game.Until(() => Game.Scene == "Creator"));
+        bool onboarded = false;
+        PlayFabClientAPI.GetUserData(new GetUserDataRequest(), r => onboarded = r.Data.ContainsKey("onboarded"), null);
+        Assert.True(Game.Until(() => onboarded));
+
+        Game.Load("Login");
+        Host.Find("LoginManager").GetComponent<LoginManager>().ReceiveGoogleAuthToken("token-1");
+        Assert.True(Game.Until(() => Game.Scene == "Creator"));
+
+        Game.Load("Login");
+        Game.Type("click OpenSignup");
+        Assert.Equal("Login", Game.Scene);
+    }
+
+    [Fact]
+    public void CreatorTogglesExcludeEachOtherAndLoadTheChosenWorld()
+    {
+        Game.Load("Creator");
+        Game.Type("click LoadWorld");
+        Assert.Equal("Creator", Game.Scene);
+
+        Game.Type("click dungeonToggle");
+        Assert.False(Game.Get<Toggle>("forestToggle").interactable);
+        Game.Type("click RandomizePrompt");
+        Assert.Contains(Game.Get<TMP_InputField>("promptField").text, new[] { "Icy", "Rainbow", "Fruity", "Dark", "Wizard's", "Haunted", "Unicorn" });
+        Game.Type("click LoadWorld");
+        Assert.Equal("Dungeon", Game.Scene);
+
+        Game.Load("Creator");
+        Game.Type("click LoadTavern");
+        Assert.Equal("Tavern", Game.Scene);
+    }
+
+    [Fact]
+    public void FpsCounterDrawsItsRateAndTheSpinnerTurns()
+    {
+        Game.Load("Login");
+        var spinner = Host.Find("LoadingSpinner").transform;
+        Game.Frames(3);
+        Assert.True(spinner.eulerAngles.z > 20);
+
+        Game.Load("Forest");
+        Game.Frames(10);
+        Assert.Matches(@"^FPS: \d", Host.guiLabels.Single());
+    }
+}
