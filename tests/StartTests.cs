@@ -76,3 +76,28 @@ public class StartTests
         Assert.Matches(@"^FPS: \d", Host.guiLabels.Single());
     }
 }
+
+public class VoiceTests
+{
+    static string Sprite(string name) => Game.Get<Image>(name).sprite.name;
+
+    [Fact]
+    public void VoiceButtonsMuteAndSwapIconsAndTheMicrophoneCanBePicked()
+    {
+        Game.Load("Tavern");
+        var recorder = Host.Find("Voice").GetComponent<FrostweepGames.VoicePro.Recorder>();
+        Assert.Equal(("micOff", "speakersOn"), (Sprite("micImg"), Sprite("speakersImg")));
+        Game.Type("click UpdateRecorder");
+        Assert.True(recorder.recording);
+        Assert.Equal("micOn", Sprite("micImg"));
+        Game.Type("click UpdateListener");
+        Assert.True(Host.Find("Voice").GetComponent<FrostweepGames.VoicePro.Listener>().IsSpeakersMuted);
+        Assert.Equal("speakersOff", Sprite("speakersImg"));
+
+        Game.Type("click refreshMicrophonesButton");
+        Assert.Equal(2, Game.Get<TMP_Dropdown>("microphonesDropdown").options.Count);
+        Game.Type("slide microphonesDropdown 1", "click debugEchoToggle");
+        Assert.Equal("Microphone 2", recorder.microphone);
+        Assert.True(recorder.debugEcho);
+    }
+}

@@ -70,7 +70,13 @@ public static class AiServer
         return new JObject { ["model"] = request["model"], ["choices"] = new JArray(new JObject { ["text"] = text, ["index"] = 0 }) };
     }
 
-    static JObject Pipeline(JObject request) => new JObject
+    static JObject Pipeline(JObject request)
+    {
+        Console.WriteLine("pipeline: '" + request["prompt"] + "', " + request["images"].Count() + " images");
+        return Images(request);
+    }
+
+    static JObject Images(JObject request) => new JObject
     {
         ["images"] = new JArray(request["images"].Select(i => new JObject
         {
