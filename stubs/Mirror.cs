@@ -143,8 +143,11 @@ namespace Mirror
         static SpawnMessage Spawn(NetworkIdentity id, NetworkConnectionToClient to) => new()
         {
             netId = id.netId, prefab = id.prefab, position = id.transform.position, isLocal = to.identity == id,
-            vars = Wire.SyncVars(id).ToDictionary(v => v.Item1, v => JsonConvert.SerializeObject(v.Item2.GetValue(v.Item3)))
+            vars = Vars(id)
         };
+
+        static Dictionary<string, string> Vars(NetworkIdentity id) =>
+            Wire.SyncVars(id).ToDictionary(v => v.Item1, v => JsonConvert.SerializeObject(v.Item2.GetValue(v.Item3)));
 
         internal static void Update()
         {
@@ -174,7 +177,7 @@ namespace Mirror
             foreach (var id in pending.Where(i => i))
             {
                 foreach (var c in connections) c.Send(Spawn(id, c));
-                id.sent = Spawn(id, new NetworkConnectionToClient()).vars;
+                id.sent = Vars(id);
                 spawned.Add(id);
             }
             pending.Clear();
