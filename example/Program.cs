@@ -80,6 +80,11 @@ public static class Commands
             case "show": Console.WriteLine(go == null ? "no object named " + name : Show(go)); break;
             case "gui": Console.WriteLine(string.Join("\n", Host.guiLabels)); break;
             case "load": SceneManager.LoadScene(name); break;
+            case "send":
+                var call = rest.Split(' ', 2);
+                if (go == null) Missing(name);
+                else go.SendMessage(call[0], call.Length > 1 ? call[1] : "");
+                break;
             default: Console.WriteLine("unknown command: " + line); break;
         }
     }
@@ -96,6 +101,7 @@ public static class Commands
         return go.name + " at " + go.transform.position + " active " + go.activeInHierarchy
             + (go.GetComponent<Slider>() is Slider s ? " value " + s.value : "")
             + (go.GetComponent<Toggle>() is Toggle t ? " on " + t.isOn + " interactable " + t.interactable : "")
+            + (go.GetComponent<FrostweepGames.VoicePro.Listener>() is { } l ? " voice messages kept " + l.received.Count : "")
             + (sprite != null ? " sprite " + sprite.name : "") + (color != null ? " color " + color : "");
     }
 }

@@ -60,7 +60,8 @@ public static class Scenes
         foreach (var f in Fields(procgen).Where(f => f.FieldType == typeof(Slider)))
         {
             var slider = (Slider)f.GetValue(procgen);
-            if (f.Name.StartsWith("minPondSize") || f.Name.StartsWith("minTreeDistance")) { slider.maxValue = f.Name.StartsWith("minPond") ? 50 : 10; slider.wholeNumbers = true; }
+            if (f.Name.StartsWith("minPondSize")) { slider.maxValue = 50; slider.wholeNumbers = true; }
+            if (f.Name.StartsWith("minTreeDistance")) slider.maxValue = 10;
         }
         Add<FPSCounter>("FPSCounter");
     }
@@ -104,7 +105,7 @@ public static class Scenes
         var biome = Add<TilePlacement>("Forest");
         Set(biome, "tilemap", map);
         Set(biome, "tiles", new[] { "grass", "dirt", "water" }.Select((n, i) => new TileObj { id = i, tile = Tile(n) }).ToList());
-        Set(biome.getForest, "tileset_size", 12);
+        Set(biome.getForest, "tileset_size", 4);
         Set(Add<WorldBuilder>("WorldBuilder"), "forest", biome);
 
         var info = ScriptableObject.CreateInstance<PipelineInfoData>();
@@ -200,6 +201,7 @@ public static class Scenes
         Set(manager, "prefab", player);
         Set(manager, "wbTransport", transport);
         Set(manager, "chatManager", chat);
+        Button("DestroyClient", manager.DestroyClient);
         Set(manager, "spawnPositions", new[] { new Vector3(1, 1, 0), new Vector3(2, 1, 0) }.Select((p, i) =>
         {
             var spawn = new GameObject("Spawn" + (i + 1));

@@ -159,7 +159,7 @@ public class EditingUI : MonoBehaviour
 
         // Props are stamped on Layer1, so picking an item switches there before the object is
         // chosen.
-        ChangeEditingLayer(LayerEditing.Layer1);
+        layer1.isOn = true;
 
         MouseEditor.getInstance.SelectObject(obj.poolIndex, obj.objectIndex);
     }

@@ -34,9 +34,10 @@ public class MouseEditor : MonoBehaviour
 
     /// <summary>
     /// The tile under the highlight is saved here so it can be put back when the cursor moves or
-    /// leaves the tile layer.
+    /// leaves the tile layer. It starts on a cell no map uses, so nothing is put back on the map
+    /// before the first move.
     /// </summary>
-    Vector3Int previousTileCoordinate;
+    Vector3Int previousTileCoordinate = new Vector3Int(int.MinValue, int.MinValue, 0);
     TileBase prevTile = null;
 
     private void Awake()

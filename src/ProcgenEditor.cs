@@ -71,9 +71,7 @@ public class ProcgenEditor : MonoBehaviour
         minTreeDistanceSlider.onValueChanged.AddListener((float arg) =>
         {
             minTreeDistanceText.text = minTreeDistanceSlider.value.ToString();
-            // The value is cast to int although the field is a float, so fractional distances are
-            // dropped.
-            tilePlacement.getForest.data.minTreeDistance = (int)minTreeDistanceSlider.value;
+            tilePlacement.getForest.data.minTreeDistance = minTreeDistanceSlider.value;
         });
         bushesSlider.onValueChanged.AddListener((float arg) =>
         {

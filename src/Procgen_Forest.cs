@@ -97,9 +97,6 @@ public class Forest : Procgen
     }
 
     public override void Init(int startX, int startY) {
-        // Init rolls magnification again, so a value set by SetDefault or Import is not the one
-        // the noise grid uses.
-        data.magnification = Random.Range(magnificationMin, magnificationMax);
         // Builds a Size x Size grid of ids in [0, tileset_size), offset by the start coordinates.
         noiseMap = new Perlin(Size, tileset_size, data.magnification, startX, startY);
     }

@@ -1,6 +1,7 @@
 // Stand-in for Frostweep VoicePro (microphone capture, speakers and its Mirror voice transport),
-// a device plug-in that cannot run here: the host gives the capture devices; the listener keeps
-// the voice messages that reach this client.
+// a device plug-in that cannot run here: the host gives the capture devices, which are silent; the
+// recorder sends zeroed samples while it records, and the listener keeps the voice messages that
+// reach this client.
 using System;
 using System.Collections.Generic;
 using FrostweepGames.Plugins.Native;
@@ -42,6 +43,12 @@ namespace FrostweepGames.VoicePro
         }
 
         public void StopRecord() => recording = false;
+
+        /// <summary>While recording, sends the server a frame of the (silent) microphone's samples.</summary>
+        void Update()
+        {
+            if (recording && NetworkClient.active) NetworkClient.Send(new TransportVoiceMessage { sender = microphone, data = new byte[1024] });
+        }
     }
 
     public class Listener : MonoBehaviour

@@ -59,6 +59,7 @@ public class EditorTests
         Assert.Equal(Color.white, items[0].GetComponent<Image>().color);
         Assert.Equal(Color.yellow, items[2].GetComponent<Image>().color);
         Assert.Equal(LayerEditing.Layer1, Editor.currentLayer);
+        Assert.True(Game.Get<Toggle>("layer1").isOn && !Game.Get<Toggle>("tileLayer").isOn);
         Assert.Equal(PipelineRequester.getInstance.getSelectedObject(items[2].poolIndex, items[2].objectIndex).obj.name + "(Clone)", Placer.GetChild(0).name);
     }
 
@@ -66,6 +67,7 @@ public class EditorTests
     public void TileLayerPaintsAndErasesTheCellUnderThePointer()
     {
         Game.Load("Forest");
+        Assert.Equal(2500, Enumerable.Range(0, 2500).Count(i => TileAt(i % 50, i / 50) != null));
         Game.Type(MouseAt(1.7f, 1.7f), "ui on");
         Assert.NotEqual("highlight", TileAt(10, 10));
         Game.Type("ui off", "press", MouseAt(2.7f, 1.7f));

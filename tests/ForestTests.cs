@@ -32,11 +32,14 @@ public class ForestTests
 
         forest.data.lakesProbability = 0.75f;
         forest.data.minPondSize = 9;
+        forest.data.magnification = 8;
         var json = forest.Export();
         var other = NewForest();
         other.Import(json);
         Assert.Equal(json, other.Export());
         Assert.Equal(9, other.data.minPondSize);
+        other.Init(0, 0);
+        Assert.Equal(new Perlin(other.Size, 12, 8).getGrid(), other.noiseMap.getGrid());
     }
 
     static TilePlacement Biome => Object.FindObjectOfType<TilePlacement>();
@@ -65,7 +68,10 @@ public class ForestTests
     {
         Game.Load("Forest");
         var cells = Regenerate(f => { f.data.lakesProbability = 1; f.data.minPondSize = 1; });
-        Assert.All(cells, c => Assert.Equal(c.n == 0 ? "water" : c.n == 11 ? "dirt" : "grass", c.tile));
+        int top = Biome.getForest.tilesetSize - 1;
+        Assert.All(cells, c => Assert.Equal(c.n == 0 ? "water" : c.n == top ? "dirt" : "grass", c.tile));
+        Assert.Contains(cells, c => c.tile == "water");
+        Assert.Contains(cells, c => c.tile == "dirt");
 
         cells = Regenerate(f => { f.data.lakesProbability = 1; f.data.minPondSize = 100000; });
         Assert.DoesNotContain(cells, c => c.tile == "water");
@@ -103,7 +109,8 @@ public class ForestTests
     {
         Game.Load("Forest");
         Assert.Equal(Biome.getForest.data.bushes_Probability, Game.Get<UnityEngine.UI.Slider>("bushesSlider").value);
-        Game.Type("slide lakesProbabilitySlider 0.7", "slide minPondSizeSlider 12");
+        Game.Type("slide lakesProbabilitySlider 0.7", "slide minPondSizeSlider 12", "slide minTreeDistanceSlider 2.5");
+        Assert.Equal(2.5f, Biome.getForest.data.minTreeDistance);
         Assert.Equal(0.7f, Biome.getForest.data.lakesProbability);
         Assert.Equal("0.7", Game.Get<UnityEngine.UI.Text>("lakesProbabilityText").text);
         Assert.Equal(12, Biome.getForest.data.minPondSize);

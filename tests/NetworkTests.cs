@@ -1,6 +1,5 @@
 using System.Linq;
 using FrostweepGames.VoicePro;
-using FrostweepGames.VoicePro.NetworkProviders.Mirror;
 using Mirror;
 using PlayFab;
 using PlayFab.ClientModels;
@@ -48,20 +47,30 @@ public class NetworkTests
     }
 
     [Fact]
-    public void VoiceIsRelayedToEveryClient()
+    public void RecordedVoiceIsRelayedToListenersWhoseSpeakersAreOn()
     {
         Game.Join("gus");
-        NetworkClient.Send(new TransportVoiceMessage { sender = "gus", data = new byte[] { 1, 2, 3 } });
         var listener = Host.Find("Voice").GetComponent<Listener>();
-        Assert.True(Game.Until(() => listener.received.Count == 1));
-        Assert.Equal(new byte[] { 1, 2, 3 }, listener.received[0].data);
+        int Settled() { Game.Until(() => false, 300); return listener.received.Count; }
+        Game.Type("click UpdateRecorder");
+        Assert.True(Game.Until(() => listener.received.Count > 2));
+        Assert.Equal("Microphone 1", listener.received[0].sender);
+
+        Game.Type("click UpdateListener");
+        int kept = Settled();
+        Assert.Equal(kept, Settled());
+        Game.Type("click UpdateListener");
+        Assert.True(Game.Until(() => listener.received.Count > kept));
+        Game.Type("click UpdateRecorder");
+        kept = Settled();
+        Assert.Equal(kept, Settled());
     }
 
     [Fact]
     public void DestroyClientStopsClientAndServer()
     {
         Game.Join("hal");
-        GameManager.getInstance.DestroyClient();
+        Game.Type("click DestroyClient");
         Assert.False(NetworkClient.active);
         Assert.False(NetworkServer.active);
     }

@@ -36,7 +36,7 @@ public class StartTests
         Assert.True(Game.Until(() => onboarded));
 
         Game.Load("Login");
-        Host.Find("LoginManager").GetComponent<LoginManager>().ReceiveGoogleAuthToken("token-1");
+        Game.Type("send LoginManager ReceiveGoogleAuthToken token-1");
         Assert.True(Game.Until(() => Game.Scene == "Creator"));
 
         Game.Load("Login");
