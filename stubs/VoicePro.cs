@@ -44,10 +44,10 @@ namespace FrostweepGames.VoicePro
 
         public void StopRecord() => recording = false;
 
-        /// <summary>While recording, sends the server a frame of the (silent) microphone's samples.</summary>
+        /// <summary>While recording, sends the server (once connected) a frame of the silent microphone's samples.</summary>
         void Update()
         {
-            if (recording && NetworkClient.active) NetworkClient.Send(new TransportVoiceMessage { sender = microphone, data = new byte[1024] });
+            if (recording) NetworkClient.Send(new TransportVoiceMessage { sender = microphone, data = new byte[1024] });
         }
     }
 
