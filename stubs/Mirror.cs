@@ -59,13 +59,6 @@ namespace Mirror
 
     static class Wire
     {
-        static readonly Dictionary<string, Type> types = new();
-        public static Type Find(string name)
-        {
-            if (!types.TryGetValue(name, out var t))
-                types[name] = t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(x => x != null);
-            return t;
-        }
         public static (string, string) Split(string line) { int i = line.IndexOf(' '); return (line[..i], line[(i + 1)..]); }
         public static IEnumerable<(string, FieldInfo, NetworkBehaviour)> SyncVars(NetworkIdentity id) =>
             id.GetComponents().SelectMany(b => b.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
@@ -143,7 +136,7 @@ namespace Mirror
         static SpawnMessage Spawn(NetworkIdentity id, NetworkConnectionToClient to) => new()
         {
             netId = id.netId, prefab = id.prefab, position = id.transform.position, isLocal = to.identity == id,
-            vars = Vars(id)
+            vars = id.sent
         };
 
         static Dictionary<string, string> Vars(NetworkIdentity id) =>
@@ -176,8 +169,8 @@ namespace Mirror
             }
             foreach (var id in pending.Where(i => i))
             {
-                foreach (var c in connections) c.Send(Spawn(id, c));
                 id.sent = Vars(id);
+                foreach (var c in connections) c.Send(Spawn(id, c));
                 spawned.Add(id);
             }
             pending.Clear();

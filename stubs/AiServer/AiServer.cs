@@ -73,20 +73,18 @@ public static class AiServer
     static JObject Pipeline(JObject request)
     {
         Console.WriteLine("pipeline: '" + request["prompt"] + "', " + request["images"].Count() + " images");
-        return Images(request);
+        return new JObject
+        {
+            ["images"] = new JArray(request["images"].Select(i => new JObject
+            {
+                ["spriteName"] = i["spriteName"],
+                ["png"] = Convert.ToBase64String(BlankPng((int)i["width"], (int)i["height"]))
+            }))
+        };
     }
 
-    static JObject Images(JObject request) => new JObject
-    {
-        ["images"] = new JArray(request["images"].Select(i => new JObject
-        {
-            ["spriteName"] = i["spriteName"],
-            ["png"] = Convert.ToBase64String(BlankPng((int)i["width"], (int)i["height"]))
-        }))
-    };
-
     /// <summary>A blank (transparent) RGBA PNG of the given size.</summary>
-    public static byte[] BlankPng(int width, int height)
+    static byte[] BlankPng(int width, int height)
     {
         var png = new MemoryStream();
         png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
