@@ -15,7 +15,7 @@ public class AITalker : MonoBehaviour
     
     void Start()
     {
-        talker = new GPT3Talker("YOUR_OPENAI_API_KEY", "text-davinci-003");
+        talker = new GPT3Talker(System.Environment.GetEnvironmentVariable("OPENAI_API_KEY"), "text-davinci-003");
     }
 
     private void onResponse(string response) {

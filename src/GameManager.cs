@@ -19,8 +19,9 @@ public class GameManager : NetworkManager
     string server_url = "wss://multiplayer.game-world.example/";
     bool testLocal = false;
     bool testAsHost = false;
-    [SerializeField] private string serverUsername = "server-account";
-    [SerializeField] private string serverPassword = "YOUR_SERVER_PASSWORD";
+    // The game server's account is read from its environment, so no build carries it.
+    private string serverUsername = System.Environment.GetEnvironmentVariable("GAME_SERVER_USERNAME");
+    private string serverPassword = System.Environment.GetEnvironmentVariable("GAME_SERVER_PASSWORD");
 
     [SerializeField] GameObject prefab;
     [SerializeField] Transform[] spawnPositions;

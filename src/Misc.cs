@@ -189,7 +189,7 @@ public class LoginManager : MonoBehaviour
     {
         PlayFabClientAPI.GetUserData(new GetUserDataRequest(), response =>
         {
-            userId = response.Request.AuthenticationContext == null ? "123456" : response.Request.AuthenticationContext.PlayFabId;
+            userId = response.Request.AuthenticationContext == null ? result.PlayFabId : response.Request.AuthenticationContext.PlayFabId;
 
             if (response.Data.ContainsKey("onboarded"))
             {
@@ -270,7 +270,7 @@ public class MVoice: MonoBehaviour
         isAudioMuted = !isAudioMuted;
         if (isAudioMuted && recorder.recording)
             recorder.StopRecord();
-        else
+        else if (!isAudioMuted)
         {
             if (!recorder.recording)
                 recorder.StartRecord();

@@ -321,7 +321,8 @@ public class MouseEditor : MonoBehaviour
     }
 
     /// <summary>
-    /// On left click, erases whatever the Raycaster last hit, or stamps a copy of the ghost.
+    /// On left click, erases whatever the Raycaster last hit, or stamps a copy of the ghost, unless
+    /// the pointer is over the UI.
     /// </summary>
     void PropsEditing()
     {
@@ -332,7 +333,7 @@ public class MouseEditor : MonoBehaviour
         {
             if (currentEditingTool == EditingTool.EraserTool)
             {
-                if (!lastRend)
+                if (!lastRend || EventSystem.current.IsPointerOverGameObject())
                     return;
 
                 var obj = lastRend.gameObject;
@@ -383,8 +384,8 @@ public class MouseEditor : MonoBehaviour
     }
 
     /// <summary>
-    /// Switching away from the stamp tool removes the ghost; switching to it creates one if
-    /// missing.
+    /// Switching away from the stamp tool removes the ghost; switching to it on a prop layer creates
+    /// one if missing.
     /// </summary>
     public void SetEditingTool(EditingTool tool)
     {
@@ -395,7 +396,7 @@ public class MouseEditor : MonoBehaviour
 
         if (tool != EditingTool.CloneStampTool && tempPlacer)
             Destroy(tempPlacer);
-        else if (tool == EditingTool.CloneStampTool && !tempPlacer)
+        else if (tool == EditingTool.CloneStampTool && !tempPlacer && currentLayer != LayerEditing.Tile && currentLayer != LayerEditing.None)
         {
             // if having seed random generation
             if (SceneBiomeInfo.getInstance.get == SceneBiome.Forest)

@@ -77,7 +77,7 @@ public class Player : NetworkBehaviour
 
     private void GetSelectedAvatarId()
     {
-        PlayFabClientAPI.GetUserData(new GetUserDataRequest(), result =>
+        PlayFabClientAPI.GetUserData(new GetUserDataRequest { PlayFabId = playfabId }, result =>
         {
             if (result.Data != null && result.Data.ContainsKey("SelectedAvatar"))
             {

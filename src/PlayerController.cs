@@ -79,7 +79,7 @@ public class PlayerController : NetworkBehaviour
                 }
             }
 
-            rb.MovePosition(rb.position + inputVector * (isSprinting ? sprintSpeed : moveSpeed) * Time.fixedDeltaTime);
+            rb.MovePosition(rb.position + inputVector * (isSprinting ? sprintSpeed : moveSpeed) * Time.deltaTime);
         }
     }
 
@@ -87,7 +87,7 @@ public class PlayerController : NetworkBehaviour
     {
         if (isClient)
         {
-            if (currentBiome != null) rend.sortingOrder = ((currentBiome.getMaxY() - Mathf.FloorToInt(rb.position.y / 0.16f)) + 1) < 3 ? 3 : (currentBiome.getMaxY() - Mathf.FloorToInt(rb.position.y / 0.16f)) + 1;
+            if (currentBiome != null) rend.sortingOrder = ((currentBiome.getMaxY() - Mathf.FloorToInt(transform.position.y / 0.16f)) + 1) < 3 ? 3 : (currentBiome.getMaxY() - Mathf.FloorToInt(transform.position.y / 0.16f)) + 1;
         }
     }
 

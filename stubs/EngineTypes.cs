@@ -199,9 +199,12 @@ namespace UnityEngine
         };
     }
 
+    public class MissingReferenceException : Exception { public MissingReferenceException(string message) : base(message) { } }
+
     public class Rigidbody2D : Component
     {
-        public Vector2 position => transform.position;
+        /// <summary>As in Unity, a destroyed body can no longer be read.</summary>
+        public Vector2 position => this ? transform.position : throw new MissingReferenceException("The Rigidbody2D has been destroyed");
         public void MovePosition(Vector2 p) => transform.position = new Vector3(p.x, p.y, transform.position.z);
     }
 

@@ -1,8 +1,10 @@
 // Stand-in for PlayFab, a sign-in and player-data service that cannot be reached here: it signs
-// in any non-empty user name and password, keeps each user's data in memory, and answers on the
-// next frame, as the service's callbacks arrive later.
+// in any non-empty user name and password, keeps each user's data in memory, where a signed-in
+// user may read another's by id, and answers on the next frame, as the service's callbacks arrive
+// later.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -59,9 +61,10 @@ namespace PlayFab
         public static void GetUserData(GetUserDataRequest request, Action<GetUserDataResult> ok, Action<PlayFabError> fail)
         {
             var result = new GetUserDataResult { Request = request };
-            if (user != null)
-                foreach (var (k, v) in data[user]) result.Data[k] = new UserDataRecord { Value = v };
-            Answer(result, user == null ? "Not signed in" : null, ok, fail);
+            var who = request.PlayFabId == null ? user : data.Keys.FirstOrDefault(n => IdOf(n) == request.PlayFabId);
+            if (user != null && who != null)
+                foreach (var (k, v) in data[who]) result.Data[k] = new UserDataRecord { Value = v };
+            Answer(result, user == null ? "Not signed in" : who == null ? "No account " + request.PlayFabId : null, ok, fail);
         }
 
         public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> ok, Action<PlayFabError> fail)
@@ -83,7 +86,7 @@ namespace PlayFab.ClientModels
     public class GetAccountInfoRequest : PlayFabRequestCommon { }
     public class UserAccountInfo { public string PlayFabId, Username; }
     public class GetAccountInfoResult { public UserAccountInfo AccountInfo; }
-    public class GetUserDataRequest : PlayFabRequestCommon { }
+    public class GetUserDataRequest : PlayFabRequestCommon { public string PlayFabId; }
     public class UserDataRecord { public string Value; }
     public class GetUserDataResult { public Dictionary<string, UserDataRecord> Data = new(); public PlayFabRequestCommon Request; }
     public class UpdateUserDataRequest : PlayFabRequestCommon { public Dictionary<string, string> Data; }

@@ -105,7 +105,9 @@ public class EditorTests
         Game.Type(MouseAt(prop.transform.position.x, prop.transform.position.y));
         var under = Raycaster.getInstance.lastRend.GetComponent<Prop>();
         int pooled = under.pool.getObjectsOfName(under.name.Replace("(Clone)", "")).Count;
-        Game.Type("press");
+        Game.Type("ui on", "press");
+        Assert.True(under.gameObject != null);
+        Game.Type("ui off", "press");
         Assert.True(under.gameObject == null);
         Assert.Equal(pooled - 1, under.pool.getObjectsOfName(under.name.Replace("(Clone)", "")).Count);
     }

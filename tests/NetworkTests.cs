@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using FrostweepGames.VoicePro;
 using Mirror;
 using PlayFab;
@@ -75,20 +77,57 @@ public class NetworkTests
         Assert.False(NetworkServer.active);
     }
 
-    [Fact]
-    public void PlayerShowsItsAvatarAndItsPetFollows()
+    static string SignInWithAvatar(string user, string avatar)
     {
-        Game.SignIn("ivy");
-        bool saved = false;
-        PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new() { ["SelectedAvatar"] = "wizard" } }, _ => saved = true, null);
-        Assert.True(Game.Until(() => saved));
-        var player = Game.Join("ivy");
+        Game.SignIn(user);
+        string id = null;
+        PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new() { ["SelectedAvatar"] = avatar } }, _ =>
+            PlayFabClientAPI.GetAccountInfo(new GetAccountInfoRequest(), r => id = r.AccountInfo.PlayFabId, null), null);
+        Assert.True(Game.Until(() => id != null));
+        return id;
+    }
+
+    static int SortingOrder(Player p) => System.Math.Max(3, 50 - Mathf.FloorToInt(p.transform.position.y / 0.16f) + 1);
+
+    [Fact]
+    public void PlayersShowTheirOwnAvatarsAndSortingAndThePetFollows()
+    {
+        var kimId = SignInWithAvatar("kim", "knight");
+        SignInWithAvatar("ivy", "wizard");
+        var player = Game.Join("ivy", "EmptyWorld");
         Assert.True(Game.Until(() => player.GetComponent<SpriteRenderer>().sprite.name == "wizard"));
 
         var pet = Object.FindObjectsOfType<Animal>().Single();
         player.transform.position += new Vector3(2, 0, 0);
         Game.Frames(60);
         Assert.InRange(Vector3.Distance(pet.transform.position, player.transform.position), 0, 0.31f);
+
+        // kim joins from another client: this client sees kim's own avatar, and draws kim by height.
+        int exceptions = Host.exceptions;
+        using var kim = new TcpClient("127.0.0.1", 7777);
+        new StreamWriter(kim.GetStream()) { AutoFlush = true }.WriteLine(typeof(CreateCharacterMessage).FullName + " "
+            + Newtonsoft.Json.JsonConvert.SerializeObject(new CreateCharacterMessage { playfabId = kimId, username = "kim", inventory = new int[5] }));
+        Player other = null;
+        Assert.True(Game.Until(() => (other = Object.FindObjectsOfType<Player>().FirstOrDefault(p => p.isClient && !p.isLocalPlayer)) != null
+            && other.GetComponent<SpriteRenderer>().sprite.name == "knight"));
+        Game.Frames(3);
+        Assert.Equal(exceptions, Host.exceptions);
+        Assert.Equal(SortingOrder(other), other.GetComponent<SpriteRenderer>().sortingOrder);
+        Assert.Equal("wizard", player.GetComponent<SpriteRenderer>().sprite.name);
+    }
+
+    [Fact]
+    public void TheGameServerSignsInWithTheAccountInItsEnvironment()
+    {
+        System.Environment.SetEnvironmentVariable("GAME_SERVER_USERNAME", "world-server");
+        System.Environment.SetEnvironmentVariable("GAME_SERVER_PASSWORD", "pw");
+        Game.Load("EmptyWorld", noGraphics: true);
+        System.Environment.SetEnvironmentVariable("GAME_SERVER_USERNAME", null);
+        System.Environment.SetEnvironmentVariable("GAME_SERVER_PASSWORD", null);
+        string name = null;
+        PlayFabClientAPI.GetAccountInfo(new GetAccountInfoRequest(), r => name = r.AccountInfo.Username, null);
+        Assert.True(Game.Until(() => name != null));
+        Assert.Equal("world-server", name);
     }
 
     [Fact]
@@ -99,15 +138,15 @@ public class NetworkTests
         Game.Type("hold D");
         Game.Frames(9);
         var walked = player.transform.position.x - start.x;
-        Assert.Equal(0.2f, walked, 3);
+        Assert.Equal(10 * Time.deltaTime, walked, 3);
         var animator = player.GetComponent<Animator>();
         Assert.Equal(true, animator.parameters["Moving"]);
         Assert.Equal(1f, animator.parameters["Vertical"]);
         Game.Type("hold LeftShift");
         Game.Frames(10);
-        Assert.Equal(0.2f + 0.55f, player.transform.position.x - start.x, 3);
+        Assert.Equal((10 + 11 * 2.5f) * Time.deltaTime, player.transform.position.x - start.x, 3);
         Game.Type("release D", "release LeftShift");
-        Assert.Equal(System.Math.Max(3, 50 - Mathf.FloorToInt(player.transform.position.y / 0.16f) + 1), player.GetComponent<SpriteRenderer>().sortingOrder);
+        Assert.Equal(SortingOrder(player), player.GetComponent<SpriteRenderer>().sortingOrder);
 
         Game.Type("type chatInput typing");
         var x = player.transform.position.x;

@@ -34,6 +34,10 @@ public class StartTests
         bool onboarded = false;
         PlayFabClientAPI.GetUserData(new GetUserDataRequest(), r => onboarded = r.Data.ContainsKey("onboarded"), null);
         Assert.True(Game.Until(() => onboarded));
+        string id = null;
+        PlayFabClientAPI.GetAccountInfo(new GetAccountInfoRequest(), r => id = r.AccountInfo.PlayFabId, null);
+        Assert.True(Game.Until(() => id != null));
+        Assert.Equal(id, LoginManager.userId);
 
         Game.Load("Login");
         Game.Type("send LoginManager ReceiveGoogleAuthToken token-1");
@@ -87,6 +91,14 @@ public class VoiceTests
         Game.Load("Tavern");
         var recorder = Host.Find("Voice").GetComponent<FrostweepGames.VoicePro.Recorder>();
         Assert.Equal(("micOff", "speakersOn"), (Sprite("micImg"), Sprite("speakersImg")));
+        // With no microphone the mic cannot start; once one is plugged in, muting does not start it.
+        var microphones = FrostweepGames.Plugins.Native.CustomMicrophone.devices;
+        FrostweepGames.Plugins.Native.CustomMicrophone.devices = new string[0];
+        Game.Type("click UpdateRecorder");
+        FrostweepGames.Plugins.Native.CustomMicrophone.devices = microphones;
+        Game.Type("click UpdateRecorder");
+        Assert.False(recorder.recording);
+        Assert.Equal("micOff", Sprite("micImg"));
         Game.Type("click UpdateRecorder");
         Assert.True(recorder.recording);
         Assert.Equal("micOn", Sprite("micImg"));
