@@ -62,7 +62,7 @@ namespace PlayFab
         {
             var result = new GetUserDataResult { Request = request };
             var who = request.PlayFabId == null ? user : data.Keys.FirstOrDefault(n => IdOf(n) == request.PlayFabId);
-            if (user != null && who != null)
+            if (who != null)
                 foreach (var (k, v) in data[who]) result.Data[k] = new UserDataRecord { Value = v };
             Answer(result, user == null ? "Not signed in" : who == null ? "No account " + request.PlayFabId : null, ok, fail);
         }

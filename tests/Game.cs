@@ -44,6 +44,15 @@ static class Game
         Assert.True(Until(() => Scene == "Creator"));
     }
 
+    /// <summary>The account the sign-in stand-in has signed in last.</summary>
+    public static PlayFab.ClientModels.UserAccountInfo Account()
+    {
+        PlayFab.ClientModels.UserAccountInfo info = null;
+        PlayFab.PlayFabClientAPI.GetAccountInfo(new PlayFab.ClientModels.GetAccountInfoRequest(), r => info = r.AccountInfo, null);
+        Assert.True(Until(() => info != null));
+        return info;
+    }
+
     /// <summary>A Tavern server and a client joined to it in this process, over loopback.</summary>
     public static Player Join(string user, string scene = "Tavern")
     {

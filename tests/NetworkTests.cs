@@ -80,11 +80,10 @@ public class NetworkTests
     static string SignInWithAvatar(string user, string avatar)
     {
         Game.SignIn(user);
-        string id = null;
-        PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new() { ["SelectedAvatar"] = avatar } }, _ =>
-            PlayFabClientAPI.GetAccountInfo(new GetAccountInfoRequest(), r => id = r.AccountInfo.PlayFabId, null), null);
-        Assert.True(Game.Until(() => id != null));
-        return id;
+        bool saved = false;
+        PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new() { ["SelectedAvatar"] = avatar } }, _ => saved = true, null);
+        Assert.True(Game.Until(() => saved));
+        return Game.Account().PlayFabId;
     }
 
     static int SortingOrder(Player p) => System.Math.Max(3, 50 - Mathf.FloorToInt(p.transform.position.y / 0.16f) + 1);
@@ -124,10 +123,7 @@ public class NetworkTests
         Game.Load("EmptyWorld", noGraphics: true);
         System.Environment.SetEnvironmentVariable("GAME_SERVER_USERNAME", null);
         System.Environment.SetEnvironmentVariable("GAME_SERVER_PASSWORD", null);
-        string name = null;
-        PlayFabClientAPI.GetAccountInfo(new GetAccountInfoRequest(), r => name = r.AccountInfo.Username, null);
-        Assert.True(Game.Until(() => name != null));
-        Assert.Equal("world-server", name);
+        Assert.Equal("world-server", Game.Account().Username);
     }
 
     [Fact]

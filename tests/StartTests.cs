@@ -34,10 +34,7 @@ public class StartTests
         bool onboarded = false;
         PlayFabClientAPI.GetUserData(new GetUserDataRequest(), r => onboarded = r.Data.ContainsKey("onboarded"), null);
         Assert.True(Game.Until(() => onboarded));
-        string id = null;
-        PlayFabClientAPI.GetAccountInfo(new GetAccountInfoRequest(), r => id = r.AccountInfo.PlayFabId, null);
-        Assert.True(Game.Until(() => id != null));
-        Assert.Equal(id, LoginManager.userId);
+        Assert.Equal(Game.Account().PlayFabId, LoginManager.userId);
 
         Game.Load("Login");
         Game.Type("send LoginManager ReceiveGoogleAuthToken token-1");
