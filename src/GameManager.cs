@@ -15,7 +15,7 @@ public class GameManager : NetworkManager
     public static GameManager getInstance;
     
     ushort port = 8080;
-    string local_server__url = "ws://127.0.0.1";
+    string local_server_url = "ws://127.0.0.1";
     string server_url = "wss://multiplayer.game-world.example/";
     bool testLocal = false;
     bool testAsHost = false;
@@ -58,7 +58,7 @@ public class GameManager : NetworkManager
             
 
         Debug.Log("starting game server: " + isGameServer + " on port: " + port);
-        local_server__url += ":" + port + "/";
+        local_server_url += ":" + port + "/";
         
 
         if (SystemInfo.graphicsDeviceType == UnityEngine.Rendering.GraphicsDeviceType.Null)
@@ -82,7 +82,7 @@ public class GameManager : NetworkManager
         else
         {
             Debug.Log("making client");
-            StartClient(new System.Uri((testLocal) ? local_server__url : server_url));
+            StartClient(new System.Uri((testLocal) ? local_server_url : server_url));
         }
         
     }
@@ -165,7 +165,7 @@ public class GameManager : NetworkManager
         if(chatManager)
             NetworkClient.RegisterHandler<ChatMessage>(chatManager.OnReceiveMessage, true);
 
-        NetworkClient.RegisterHandler<MapMessage>(OnMappArr, true);
+        NetworkClient.RegisterHandler<MapMessage>(OnMapArr, true);
 
         PlayFabClientAPI.GetAccountInfo(new GetAccountInfoRequest(), result =>
         {
@@ -219,7 +219,7 @@ public class GameManager : NetworkManager
         }
     }
 
-    void OnMappArr(MapMessage msg)
+    void OnMapArr(MapMessage msg)
     {
         Debug.Log("OnMapArr: " + msg.mapArr.Length);
         string map = Utils.Unzip(msg.mapArr);
