@@ -346,7 +346,7 @@ public class ObjectPool
         public SpriteRenderer rend;
         public Vector2 offset;
     }
-    public TextureObject[] textures {get; private set;} = new TextureObject[0] {};
+    public TextureObject[] textures {get; private set;} = new TextureObject[0];
     private int lastIndex = -1;
     private List<PooledObject> pooledObjects;
     public ObjPoolData data;
@@ -405,7 +405,6 @@ public class ObjectPool
             {
                 for(int i = 0; i < pooledObjects.Count; i++)
                 {
-                    GameObject go = pooledObjects[i].obj;
                     if(!pooledObjects[i].rend)
                         pooledObjects[i].rend = pooledObjects[i].obj.GetComponentInChildren<SpriteRenderer>();
 
@@ -435,7 +434,7 @@ public class ObjectPool
             }
         };
 
-        (string[] _inputImages,string _names, float[] _widths, float[] _heights, string[] _poseImages ) images = PipelineRequester.getInstance.pipelineInfoData.getAllInputImages(data.type);
+        (string[] _inputImages, string _reqType, float[] _widths, float[] _heights, string[] _spriteNames) images = PipelineRequester.getInstance.pipelineInfoData.getAllInputImages(data.type);
 
         (int, int)[] resolutions = new (int, int)[images._inputImages.Length];
 
@@ -444,7 +443,7 @@ public class ObjectPool
 
 
         PipelineRequester.getInstance.LoadImage(
-            images._poseImages, images._inputImages, 
+            images._spriteNames, images._inputImages, 
             resolutions,
             prompt, callBack, data.type);
     }
