@@ -137,7 +137,7 @@ public class EditingUI : MonoBehaviour
             GameObject _obj = Instantiate(editItemPrefab, editItemLocation);
             EditItemObject editItemObject = _obj.GetComponent<EditItemObject>();
 
-            editItemObject.Init(this, datas[i].poolIndex, datas[i].objectindex, datas[i].sprite);
+            editItemObject.Init(this, datas[i].poolIndex, datas[i].objectIndex, datas[i].sprite);
 
             editItemObjects.Add(editItemObject);
         }

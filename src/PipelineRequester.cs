@@ -40,7 +40,7 @@ public class PipelineRequester : MonoBehaviour
             List<EditObjectData> all = new List<EditObjectData>();
             for (int i = 0; i < pools.Count; i++)
                 for (int j = 0; j < pools[i].getObjects.Length; j++)
-                    all.Add(new EditObjectData { poolIndex = i, objectindex = j, sprite = pools[i].getObjects[j].obj.GetComponentInChildren<SpriteRenderer>()?.sprite });
+                    all.Add(new EditObjectData { poolIndex = i, objectIndex = j, sprite = pools[i].getObjects[j].obj.GetComponentInChildren<SpriteRenderer>()?.sprite });
             return all;
         }
     }

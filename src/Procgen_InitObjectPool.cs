@@ -28,5 +28,5 @@ public class EditObjectData
 {
     public Sprite sprite;
     public int poolIndex;
-    public int objectindex;
+    public int objectIndex;
 }
