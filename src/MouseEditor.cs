@@ -177,7 +177,7 @@ public class MouseEditor : MonoBehaviour
     /// </summary>
     public void SetEditingLayer(LayerEditing l)
     {
-        LayerEditing pl = currentLayer;
+        LayerEditing previousLayer = currentLayer;
         Debug.Log("Setting layer: " + l.ToString());
 
         currentLayer = l;
@@ -188,7 +188,7 @@ public class MouseEditor : MonoBehaviour
                 : ((l == LayerEditing.Layer3) ? layer3
                 : ((l == LayerEditing.Layer4) ? layer4 : noEditingLayer))));
 
-        Debug.Log(pl.ToString() + " - " + currentLayer.ToString());
+        Debug.Log(previousLayer.ToString() + " - " + currentLayer.ToString());
 
         if (currentLayer == LayerEditing.Tile || currentLayer == LayerEditing.None)
         {
@@ -198,7 +198,7 @@ public class MouseEditor : MonoBehaviour
 
         // Leaving the Tile layer puts back the tile under the highlight, so the highlight tile is
         // not left on the map.
-        if (pl == LayerEditing.Tile && currentLayer != LayerEditing.Tile)
+        if (previousLayer == LayerEditing.Tile && currentLayer != LayerEditing.Tile)
         {
             tilemap.SetTile(previousTileCoordinate, prevTile);
         }
