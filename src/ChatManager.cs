@@ -57,9 +57,7 @@ public class ChatManager : MonoBehaviour
     }
 
     public void OnClickSubmit() {
-        if (string.IsNullOrWhiteSpace(chatInput.text)) {
-            ;
-        } else SendMsg(chatInput.text);
+        if (!string.IsNullOrWhiteSpace(chatInput.text)) SendMsg(chatInput.text);
     }
     
 

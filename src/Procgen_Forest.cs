@@ -119,7 +119,6 @@ public class Forest : Procgen
     public override void Import(string json) {
         // JsonUtility fills only matching fields; fields missing from the json stay at their
         // struct defaults, typically zero.
-        var obj = JsonUtility.FromJson<ForestData>(json);
-        data = obj;
+        data = JsonUtility.FromJson<ForestData>(json);
     }
 }
